@@ -25,9 +25,9 @@ namespace NationalInstruments.Ivi.LabVIEW.Conversion
             {
                 BaseType refnumType = obj.InputTerminals.ElementAt(1).Controller.Type;
 
-                if (refnumType is IQualifiedNameType)
+                if (refnumType is IQualifiedNameType qualifiedNameType)
                 {
-                    QualifiedName refnumName = (refnumType as IQualifiedNameType).TypeQualifiedName;
+                    QualifiedName refnumName = qualifiedNameType.TypeQualifiedName;
                     // The niusrp and nisync names are compared case-insensitively, so "NIUSRP" is
                     // excluded too.
                     if (refnumName.First == "IVIRefnum" && 

@@ -32,12 +32,9 @@ namespace NationalInstruments.Ivi.LabVIEW.Conversion
 
         protected override bool ShouldTransformOfT(PropNode obj)
         {
-            IVIRefnumType instanceType;
-
-            if ((instanceType = obj.ObjectManagerID as IVIRefnumType) != null)
+            if (obj.ObjectManagerID is IVIRefnumType instanceType)
             {
-                IVIRefnumType refnumType;
-                if ((refnumType = obj.ReferenceInType as IVIRefnumType) != null)
+                if (obj.ReferenceInType is IVIRefnumType refnumType)
                 {
                     string instanceRefnumTypeFirst = instanceType.TypeQualifiedName.First;
                     string instanceRefnumTypeLast = instanceType.TypeQualifiedName.Last;
